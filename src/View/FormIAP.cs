@@ -118,7 +118,7 @@ namespace Shadowsocks.View
             // 
             this.lblExpireInfo.Location = new Point(38, 509);
             this.lblExpireInfo.Name = "lblExpireInfo";
-            this.lblExpireInfo.Size = new Size(330, 23);
+            this.lblExpireInfo.Size = new Size(330, 25);
             this.lblExpireInfo.TabIndex = 2;
             this.lblExpireInfo.Text = "Current Package Valid Until:";
             this.lblExpireInfo.TextAlign = ContentAlignment.MiddleRight;
@@ -148,7 +148,7 @@ namespace Shadowsocks.View
             this.lblExpireDate.ForeColor = SystemColors.Highlight;
             this.lblExpireDate.Location = new Point(366, 509);
             this.lblExpireDate.Name = "lblExpireDate";
-            this.lblExpireDate.Size = new Size(216, 23);
+            this.lblExpireDate.Size = new Size(216, 25);
             this.lblExpireDate.TabIndex = 5;
             this.lblExpireDate.Text = "1900-01-01 01:01:01";
             // 
