@@ -8,11 +8,6 @@ namespace Shadowsocks.Tests
 {
     public class FormTests
     {
-        static Control Find(Form form, string name)
-        {
-            return form.Controls.Find(name, true)[0];
-        }
-
         [Theory]
         [InlineData(true, "user@example.com", "2030-01-01 00:00:00")]
         [InlineData(false, "", "")]
@@ -26,9 +21,9 @@ namespace Shadowsocks.Tests
             {
                 form.Show();
                 Assert.Equal(email, form.Text);
-                Assert.Equal(expireDate, Find(form, "lblExpireDate").Text);
-                Assert.Equal(!isLogin, Find(form, "buttonLogin").Visible);
-                Assert.Equal(isLogin, Find(form, "buttonLogoff").Visible);
+                Assert.Equal(expireDate, Fresh.Find(form, "lblExpireDate").Text);
+                Assert.Equal(!isLogin, Fresh.Find(form, "buttonLogin").Visible);
+                Assert.Equal(isLogin, Fresh.Find(form, "buttonLogoff").Visible);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Windows.Forms;
 using Shadowsocks;
 using Shadowsocks.Controller;
 using Shadowsocks.Model;
@@ -17,6 +18,11 @@ namespace Shadowsocks.Tests
             File.Delete(ShadowsocksController.CONFIG_FILE);
             Program.MainController = new ShadowsocksController();
             return Program.MainController.GetCurrentConfiguration();
+        }
+
+        public static Control Find(Form form, string name)
+        {
+            return form.Controls.Find(name, true)[0];
         }
 
         public static Server Paid(string countryCode, string remarks)

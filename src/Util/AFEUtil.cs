@@ -18,6 +18,8 @@ namespace Shadowsocks.Util
     public static class AFEUtil
     {
         private const string MY_SITE = "https://www.vpn-service.example/";
+        // The service's address: the App.config setting serviceSite, else MY_SITE.
+        private static readonly string SITE = System.Configuration.ConfigurationManager.AppSettings["serviceSite"] ?? MY_SITE;
 
         public const string URL_API = "https://www.vpn-service.example/ss-api.php";
         //SHADOWSOCKS FOR WINDOWS
@@ -97,7 +99,7 @@ namespace Shadowsocks.Util
             {
                 using (WebClient client = new WebClient())
                 {
-                    VisitorsIPAddr = client.DownloadString(new Uri("https://icanhazip.com/"));
+                    VisitorsIPAddr = client.DownloadString(new Uri(System.Configuration.ConfigurationManager.AppSettings["publicIPUrl"] ?? "https://icanhazip.com/"));
                 }
                 return VisitorsIPAddr.Replace("\n", "");
             }
@@ -211,7 +213,7 @@ namespace Shadowsocks.Util
                     parameter += "&cl=" + config.currentLevel.ToString();
                     parameter = AFEUtil.simpleEncrpt(parameter).Substring(5);
 
-                    string url = MY_SITE + "ss-api.php?" + parameter;
+                    string url = SITE + "ss-api.php?" + parameter;
                     string response = client.DownloadString(new Uri(url));
 
                     Int16 hostListVersionNumber = Convert.ToInt16(response);
@@ -226,7 +228,7 @@ namespace Shadowsocks.Util
                         parameter2 += "&cl=" + config.currentLevel.ToString();
                         parameter2 = AFEUtil.simpleEncrpt(parameter2).Substring(5);
 
-                        string url2 = AFEUtil.MY_SITE  +"ss-api.php?" + parameter2;
+                        string url2 = AFEUtil.SITE  +"ss-api.php?" + parameter2;
                       
                         client2.DownloadStringCompleted += http_DownloadStringCompleted;
                         client2.DownloadStringAsync(new Uri(url2));
@@ -353,7 +355,7 @@ namespace Shadowsocks.Util
 
             parameter = AFEUtil.simpleEncrpt(parameter).Substring(5);
 
-            string url = MY_SITE + "ss-api.php?" + parameter;
+            string url = SITE + "ss-api.php?" + parameter;
 
 
             try
@@ -507,7 +509,7 @@ namespace Shadowsocks.Util
             parameter = sb.ToString();
             parameter = AFEUtil.Base64Encode(parameter);
 
-            string url = MY_SITE + "ss-api.php?" + parameter;
+            string url = SITE + "ss-api.php?" + parameter;
 
            
             try
@@ -548,7 +550,7 @@ namespace Shadowsocks.Util
             parameter = sb.ToString();
             parameter = AFEUtil.Base64Encode(parameter);
 
-            string url = MY_SITE + "ss-api.php?" + parameter;
+            string url = SITE + "ss-api.php?" + parameter;
 
             try
             {

@@ -37,7 +37,7 @@ namespace Shadowsocks.View
             // picture box empty and the dialog still opens.
             try
             {
-                HttpWebRequest req = WebRequest.Create("https://www.vendor.example/images/contactus2.png") as HttpWebRequest;
+                HttpWebRequest req = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["contactPictureUrl"] ?? "https://www.vendor.example/images/contactus2.png") as HttpWebRequest;
                 var resp = req.GetResponse();
                 var img = Image.FromStream(resp.GetResponseStream());
                 pictureContactus.Image = img;
