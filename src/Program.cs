@@ -23,10 +23,10 @@ namespace Shadowsocks
             MenuController = new MenuViewController();
 
             // Registers this device; the save keeps the id that getDevideUUID made.
-            AFEUtil.registerDeviceUUID(AFEUtil.getDevideUUID());
-            MainController.SaveConfig(MainController.GetCurrentConfiguration());
-
             Configuration config = MainController.GetCurrentConfiguration();
+            AFEUtil.registerDeviceUUID(AFEUtil.getDevideUUID());
+            MainController.SaveConfig(config);
+
             if (config.email != string.Empty)
             {
                 AFEUtil.userLogin(AFEUtil.simplyDecrypt(config.email), AFEUtil.simplyDecrypt(config.password));

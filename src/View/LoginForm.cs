@@ -43,7 +43,7 @@ namespace Shadowsocks.View
             config.email = AFEUtil.simpleEncrpt(textEmail.Text);
             config.password = AFEUtil.simpleEncrpt(textPassword.Text);
             AFEUtil.userLogin(textEmail.Text, textPassword.Text);
-            Program.MainController.SaveConfig(Program.MainController.GetCurrentConfiguration());
+            Program.MainController.SaveConfig(config);
             this.Close();
         }
 
