@@ -58,29 +58,51 @@ namespace Shadowsocks.Tests
             Assert.DoesNotContain(config.configs, s => s.isPaid);
         }
 
-        [Fact]
-        public void PaidAccountGetsTheHostList()
+        // The saved configuration once it holds count servers: the host list comes in asynchronously,
+        // through the form's message loop.
+        static Configuration Saved(int count)
         {
-            PaidServer[] hosts = { Host("add", "us1", "US"), Host("delete", "old", "US"), Host("add", "jp1", "JP"), Host("add", "us2", "US") };
-            StandIn.Call("test/paid", JsonConvert.SerializeObject(new { email = "user@example.com", expireDate = "2099-12-31 23:59:59", level = 2, hosts = AFEUtil.encrypt(JsonConvert.SerializeObject(hosts), Key()) }));
-            Configuration config = Fresh.Config();
-            config.configs.AddRange(new[] { Fresh.Paid("US", "old"), new Server { server = "local" } });
-
-            Login("user@example.com", "secret123");
-
-            // The host list comes in asynchronously, through the form's message loop.
             Configuration saved = null;
-            for (int tries = 0; tries < 100 && (saved == null || saved.configs.Count != 4); tries++)
+            for (int tries = 0; tries < 100 && (saved == null || saved.configs.Count != count); tries++)
             {
                 Application.DoEvents();
                 Thread.Sleep(100);
                 saved = new ShadowsocksController().GetCurrentConfiguration();
             }
+            return saved;
+        }
+
+        static void Paid(string hosts)
+        {
+            StandIn.Call("test/paid", JsonConvert.SerializeObject(new { email = "user@example.com", expireDate = "2099-12-31 23:59:59", level = 2, hosts }));
+        }
+
+        [Fact]
+        public void PaidAccountGetsTheHostList()
+        {
+            Configuration config = Fresh.Config();
+            config.configs.AddRange(new[] { Fresh.Paid("US", "old"), new Server { server = "local" } });
+
+            // A list that can't be read leaves its version unrecorded, to be fetched again.
+            Paid("broken");
+            Login("user@example.com", "secret123");
+            Assert.Equal(0, new ShadowsocksController().GetCurrentConfiguration().currentHostVersion);
+
+            PaidServer[] hosts = { Host("add", "us1", "US"), Host("delete", "old", "US"), Host("add", "jp1", "JP"), Host("add", "us2", "US") };
+            Paid(AFEUtil.encrypt(JsonConvert.SerializeObject(hosts), Key()));
+            Login("user@example.com", "secret123");
+
+            Configuration saved = Saved(4);
             Assert.Equal(new[] { "local", "us1", "us2", "jp1" }.OrderBy(h => h), saved.configs.Select(s => s.server).OrderBy(h => h));
             Assert.Equal("local", saved.configs[0].server);
             Assert.Equal(new[] { "JP", "US1", "US2" }, saved.configs.Skip(1).Select(s => s.remarks).OrderBy(r => r));
             Assert.Equal(2, saved.currentLevel);
             Assert.Equal("2099-12-31 23:59:59", AFEUtil.simplyDecrypt(saved.expireDate));
+
+            // A logoff drops the list; logging in again brings it back at the same version.
+            Login("user@example.com", string.Empty);
+            Login("user@example.com", "secret123");
+            Assert.Equal(4, Saved(4).configs.Count);
         }
 
         [Fact]

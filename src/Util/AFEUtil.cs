@@ -217,10 +217,9 @@ namespace Shadowsocks.Util
                     string response = client.DownloadString(new Uri(url));
 
                     Int16 hostListVersionNumber = Convert.ToInt16(response);
-                    if (hostListVersionNumber != config.currentHostVersion)//需要更新
+                    // A new version, or none of its servers held since they were dropped at a logoff or expiry.
+                    if (hostListVersionNumber != config.currentHostVersion || !config.configs.Exists(s => s.isPaid))//需要更新
                     {
-                         config.currentHostVersion = hostListVersionNumber;
-
                         WebClient client2 = new WebClient();
                         string parameter2 = "extra=obtetro&action=hostswin";
                         parameter2 += "&email=" + AFEUtil.simplyDecrypt(config.email);
@@ -231,7 +230,7 @@ namespace Shadowsocks.Util
                         string url2 = AFEUtil.SITE  +"ss-api.php?" + parameter2;
                       
                         client2.DownloadStringCompleted += http_DownloadStringCompleted;
-                        client2.DownloadStringAsync(new Uri(url2));
+                        client2.DownloadStringAsync(new Uri(url2), hostListVersionNumber);
                     }
 
                 }
@@ -310,6 +309,8 @@ namespace Shadowsocks.Util
 
                 AFEUtil.randomServerListByCountryCode();
 
+                // The version is recorded only once its list is in hand, so a failed download is tried again.
+                config.currentHostVersion = (Int16)e.UserState;
                 Program.MainController.SaveServers(config.configs, config.localPort);
                 Program.MainController.SelectServerIndex(config.index);
 
