@@ -125,10 +125,14 @@ namespace Shadowsocks.Tests
         public void AccountDialogLoadsThePicture()
         {
             Fresh.Config();
-            using (FormIAP form = new FormIAP(false))
+            // Opened a third time, the dialog would wait on the host's two connections if it kept them.
+            for (int opened = 0; opened < 3; opened++)
             {
-                form.Show();
-                Assert.NotNull(((PictureBox)Fresh.Find(form, "pictureContactus")).Image);
+                using (FormIAP form = new FormIAP(false))
+                {
+                    form.Show();
+                    Assert.NotNull(((PictureBox)Fresh.Find(form, "pictureContactus")).Image);
+                }
             }
         }
     }

@@ -38,9 +38,13 @@ namespace Shadowsocks.View
             try
             {
                 HttpWebRequest req = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["contactPictureUrl"] ?? "https://www.vendor.example/images/contactus2.png") as HttpWebRequest;
-                var resp = req.GetResponse();
-                var img = Image.FromStream(resp.GetResponseStream());
-                pictureContactus.Image = img;
+                using (var resp = req.GetResponse())
+                {
+                    // A copy, as the image may read its stream for as long as it lives; the response is
+                    // closed, else each opening of the dialog holds one of the host's few connections.
+                    var img = Image.FromStream(resp.GetResponseStream());
+                    pictureContactus.Image = new Bitmap(img);
+                }
             }
             catch (Exception)
             {
