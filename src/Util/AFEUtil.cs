@@ -111,16 +111,16 @@ namespace Shadowsocks.Util
 
         public static string encrypt(string plain, string key)
         {
-            byte[] keyBytes = Encoding.UTF8.GetBytes(plain);
+            byte[] plainBytes = Encoding.UTF8.GetBytes(plain);
             int ptrPlain = 0;
-            while (ptrPlain < keyBytes.Length)
+            while (ptrPlain < plainBytes.Length)
             {
-                for (int ptrKey = 0; ptrKey < key.Length && ptrPlain < keyBytes.Length; ptrPlain++, ptrKey++)
+                for (int ptrKey = 0; ptrKey < key.Length && ptrPlain < plainBytes.Length; ptrPlain++, ptrKey++)
                 {
-                    keyBytes[ptrPlain] ^= Convert.ToByte(key[ptrKey]);
+                    plainBytes[ptrPlain] ^= Convert.ToByte(key[ptrKey]);
                 }
             }
-            return Convert.ToBase64String(keyBytes, 0, keyBytes.Length);
+            return Convert.ToBase64String(plainBytes, 0, plainBytes.Length);
         }
 
         public static string decrypt(string encrypt, string key)
