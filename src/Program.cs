@@ -22,9 +22,9 @@ namespace Shadowsocks
             MainController = new ShadowsocksController();
             MenuController = new MenuViewController();
 
-            // Registers this device; the save keeps the id that getDevideUUID made.
+            // Registers this device; the save keeps the id that getDeviceUUID made.
             Configuration config = MainController.GetCurrentConfiguration();
-            AFEUtil.registerDeviceUUID(AFEUtil.getDevideUUID());
+            AFEUtil.registerDeviceUUID(AFEUtil.getDeviceUUID());
             MainController.SaveConfig(config);
 
             if (config.email != string.Empty)

@@ -39,12 +39,12 @@ namespace Shadowsocks.Tests
         public void DeviceUUIDIsMadeOnceAndKept()
         {
             Configuration config = Fresh.Config();
-            string made = AFEUtil.getDevideUUID();
+            string made = AFEUtil.getDeviceUUID();
             Assert.NotEqual(string.Empty, made);
             Assert.Equal(made, config.deviceUUID);
 
             config.deviceUUID = "saved-id";
-            Assert.Equal("saved-id", AFEUtil.getDevideUUID());
+            Assert.Equal("saved-id", AFEUtil.getDeviceUUID());
         }
 
         [Fact]

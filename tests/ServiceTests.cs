@@ -109,7 +109,7 @@ namespace Shadowsocks.Tests
         public void DeviceRegistrationAndExitReachTheService()
         {
             Fresh.Config();
-            AFEUtil.registerDeviceUUID(AFEUtil.getDevideUUID());
+            AFEUtil.registerDeviceUUID(AFEUtil.getDeviceUUID());
             string uuid = Program.MainController.GetCurrentConfiguration().deviceUUID;
 
             // The tray menu's Quit.

@@ -35,7 +35,7 @@ namespace Shadowsocks.Util
         private const string URL_HELP = MY_SITE + "help.php";
         private const string URL_HELP_CN = MY_SITE + "help-cn.php";
         private const string URL_PAGE_SIGNUP = MY_SITE + "myaccount.php?page=signup";
-        private const string URL_PAGE_RESET_PASSWORLD = MY_SITE + "myaccount.php?page=reset";
+        private const string URL_PAGE_RESET_PASSWORD = MY_SITE + "myaccount.php?page=reset";
         private const string URL_PAGE_LOGIN = MY_SITE + "login.php";
         private const string URL_USER_LOGIN = MY_SITE + "ss-api.php?extra=obtetro&action=userloginwin";
         private const string URL_CONTACTUS = MY_SITE + "about.php";
@@ -46,7 +46,7 @@ namespace Shadowsocks.Util
         private const string URL_UPLOAD_ORDER = MY_SITE + "ss-api.php";
 
 
-        public static string getDevideUUID()
+        public static string getDeviceUUID()
         {
             if(Program.MainController.GetCurrentConfiguration().deviceUUID != string.Empty)
             {
@@ -54,18 +54,18 @@ namespace Shadowsocks.Util
             }
             try
             {
-                string cupuId = string.Empty;
+                string cpuId = string.Empty;
                 System.Management.ManagementClass mc = new System.Management.ManagementClass("win32_processor");
                 System.Management.ManagementObjectCollection cpus = mc.GetInstances();
 
                 foreach (ManagementObject mo in cpus)
                 {
-                    cupuId = mo.Properties["processorID"].Value.ToString();
+                    cpuId = mo.Properties["processorID"].Value.ToString();
                     break;
                 }
-                Program.MainController.GetCurrentConfiguration().deviceUUID = cupuId;
+                Program.MainController.GetCurrentConfiguration().deviceUUID = cpuId;
 
-                return cupuId;
+                return cpuId;
             }
             catch
             {
@@ -345,7 +345,7 @@ namespace Shadowsocks.Util
                 return;
             }
 
-            string deviceUUID = AFEUtil.getDevideUUID();
+            string deviceUUID = AFEUtil.getDeviceUUID();
 
             string parameter = "extra=obtetro&action=userloginwin";
             parameter += "&email=" + email.Trim().ToLower();

@@ -37,7 +37,7 @@ namespace Shadowsocks.View
 
         private void Quit_Click(object sender, EventArgs e)
         {
-            AFEUtil.eventExitApp(AFEUtil.getDevideUUID());
+            AFEUtil.eventExitApp(AFEUtil.getDeviceUUID());
             notifyIcon.Visible = false;
             Application.Exit();
         }
