@@ -145,8 +145,7 @@ namespace Shadowsocks.Util
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < plain.Length; i++)
             {
-                char a = Convert.ToChar(plain[i] + 1);
-                sb.Append(a);
+                sb.Append(Convert.ToChar(plain[i] + 1));
             }
             string temp = Base64Encode(sb.ToString());
 
@@ -161,8 +160,7 @@ namespace Shadowsocks.Util
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < b.Length; i++)
             {
-                char a = Convert.ToChar(b[i] - 1);
-                sb.Append(a);
+                sb.Append(Convert.ToChar(b[i] - 1));
             }
             return sb.ToString();
         }
@@ -170,16 +168,13 @@ namespace Shadowsocks.Util
         public static string Base64Decode(string base64string)
         {
             byte[] data = Convert.FromBase64String(base64string);
-            string decodedString = Encoding.UTF8.GetString(data);
-            return decodedString;
+            return Encoding.UTF8.GetString(data);
         }
 
         public static string Base64Encode(string plain)
         {
-            Encoding encoding = Encoding.UTF8;
-            byte[] bytes = encoding.GetBytes(plain);
-            string encoded = Convert.ToBase64String(bytes, 0, bytes.Length);
-            return encoded;
+            byte[] bytes = Encoding.UTF8.GetBytes(plain);
+            return Convert.ToBase64String(bytes, 0, bytes.Length);
         }
 
         private static string getV1()
@@ -261,7 +256,6 @@ namespace Shadowsocks.Util
                 }
 
 
-                List<Server> newList = new List<Server>();
                 //依次处理收到的主机列表
                 foreach (PaidServer ps in list)
                 {
@@ -504,8 +498,7 @@ namespace Shadowsocks.Util
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < parameter.Length; i++)
             {
-                char a = Convert.ToChar(parameter[i] + 1);
-                sb.Append(a);
+                sb.Append(Convert.ToChar(parameter[i] + 1));
             }
             parameter = sb.ToString();
             parameter = AFEUtil.Base64Encode(parameter);
@@ -520,7 +513,6 @@ namespace Shadowsocks.Util
                 {
                     temp = client.DownloadString(new Uri(url));
                 }
-                string response2 = AFEUtil.simplyDecrypt(temp);
                 
                 
 
@@ -545,8 +537,7 @@ namespace Shadowsocks.Util
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < parameter.Length; i++)
             {
-                char a = Convert.ToChar(parameter[i] + 1);
-                sb.Append(a);
+                sb.Append(Convert.ToChar(parameter[i] + 1));
             }
             parameter = sb.ToString();
             parameter = AFEUtil.Base64Encode(parameter);

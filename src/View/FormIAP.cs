@@ -37,7 +37,7 @@ namespace Shadowsocks.View
             // picture box empty and the dialog still opens.
             try
             {
-                HttpWebRequest req = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["contactPictureUrl"] ?? "https://www.vendor.example/images/contactus2.png") as HttpWebRequest;
+                WebRequest req = WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["contactPictureUrl"] ?? "https://www.vendor.example/images/contactus2.png");
                 using (var resp = req.GetResponse())
                 {
                     // A copy, as the image may read its stream for as long as it lives; the response is
