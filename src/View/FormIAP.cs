@@ -42,8 +42,10 @@ namespace Shadowsocks.View
                 {
                     // A copy, as the image may read its stream for as long as it lives; the response is
                     // closed, else each opening of the dialog holds one of the host's few connections.
-                    var img = Image.FromStream(resp.GetResponseStream());
-                    pictureContactus.Image = new Bitmap(img);
+                    using (var img = Image.FromStream(resp.GetResponseStream()))
+                    {
+                        pictureContactus.Image = new Bitmap(img);
+                    }
                 }
             }
             catch (Exception)
